@@ -28,7 +28,6 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper.Tests
                 File.Delete(BackupFile);
             }
             Registry.CurrentUser.DeleteSubKeyTree(Key, false);
-            Registry.CurrentUser.CreateSubKey(Key + "\\General Configuration").Close();
             Set(menuFile, workspace);
         }
 

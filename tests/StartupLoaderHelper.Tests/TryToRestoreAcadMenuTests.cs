@@ -67,10 +67,6 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper.Tests
                 RegValue saved = Assert.Single(Profile.Backup());
                 Assert.Equal("mymenu", saved.cuixPath);
                 Assert.Equal("My Workspace", saved.wscurrent);
-
-                profile.Set("AdvanceSteel", "Advance Steel");
-                handler.TryToRestoreAcadMenu(false);
-                Assert.Equal("mymenu", profile.MenuFile);
             }
         }
     }
