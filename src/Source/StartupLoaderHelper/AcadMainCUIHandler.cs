@@ -428,7 +428,7 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
                                     object tooltip = RItType.InvokeMember("ToolTip", BindingFlags.GetProperty, null, myRButton, null);
                                     if (!String.IsNullOrEmpty(rd.sNewDescription))
                                     {
-                                        if (tooltip.GetType().IsSubclassOf(RTTType) || tooltip.GetType() == RTTType)
+                                        if (null != tooltip && (tooltip.GetType().IsSubclassOf(RTTType) || tooltip.GetType() == RTTType))
                                         {
                                             object[] ribbonParam = { rd.sNewDescription };
                                             RTTType.InvokeMember("Content", BindingFlags.SetProperty, null, tooltip, ribbonParam);
