@@ -330,11 +330,11 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
             {
                 object ribbonControl = null;
 
-                Assembly acwindowgdAssembly = Assembly.Load("acwindows");
-                if (null != acwindowgdAssembly)
+                Assembly acwindowsAssembly = Assembly.Load("acwindows");
+                if (null != acwindowsAssembly)
                 {
-                    Type RPType = acwindowgdAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonPaletteSet");
-                    Type RSType = acwindowgdAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonServices");
+                    Type RPType = acwindowsAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonPaletteSet");
+                    Type RSType = acwindowsAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonServices");
                     object RPSet = RSType.GetProperty("RibbonPaletteSet").GetValue(null, null);
                     if (RPSet != null)
                     {
@@ -372,15 +372,15 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
         {
             try
             {
-                Assembly adwindowgdAssembly = Assembly.Load("adwindows");
-                Assembly acwindowgdAssembly = Assembly.Load("acwindows");
+                Assembly adwindowsAssembly = Assembly.Load("adwindows");
+                Assembly acwindowsAssembly = Assembly.Load("acwindows");
 
-                if (null != adwindowgdAssembly && null != acwindowgdAssembly)
+                if (null != adwindowsAssembly && null != acwindowsAssembly)
                 {
-                    Type RCatType = adwindowgdAssembly.GetType("Autodesk.Windows.RibbonControl");
-                    Type RItType = adwindowgdAssembly.GetType("Autodesk.Windows.RibbonItem");
-                    Type RCBType = acwindowgdAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonCommandButton");
-                    Type RTTType = adwindowgdAssembly.GetType("Autodesk.Windows.RibbonToolTipBase");
+                    Type RCatType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonControl");
+                    Type RItType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonItem");
+                    Type RCBType = acwindowsAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonCommandButton");
+                    Type RTTType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonToolTipBase");
                     if (null != RCatType)
                     {
                         if (ribbonControl == null)
@@ -618,14 +618,14 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
                 //The status tab is loaded after the home tab loaded event
                 string strStatusTabId = "AS.RBNU_230_10E6D";
 
-                Assembly adwindowgdAssembly = Assembly.Load("adwindows");
-                if (null == adwindowgdAssembly)
+                Assembly adwindowsAssembly = Assembly.Load("adwindows");
+                if (null == adwindowsAssembly)
                     return;
 
-                Type RTabType = adwindowgdAssembly.GetType("Autodesk.Windows.RibbonTab");
-                Type RPanelType = adwindowgdAssembly.GetType("Autodesk.Windows.RibbonPanel");
-                Type RPanelSourceType = adwindowgdAssembly.GetType("Autodesk.Windows.RibbonPanelSource");
-                Type RPanelCollectionType = adwindowgdAssembly.GetType("Autodesk.Windows.RibbonPanelCollection");
+                Type RTabType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonTab");
+                Type RPanelType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonPanel");
+                Type RPanelSourceType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonPanelSource");
+                Type RPanelCollectionType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonPanelCollection");
                 if (null == RTabType || null == RPanelType || null == RPanelSourceType || null == RPanelCollectionType)
                     return;
 
@@ -676,12 +676,12 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
 
         private void RegisterPaletteSetTabLoadedEventHandler()
         {
-             Assembly acwindowgdAssembly = Assembly.Load("acwindows");
-            if (null == acwindowgdAssembly)
+             Assembly acwindowsAssembly = Assembly.Load("acwindows");
+            if (null == acwindowsAssembly)
                 return;
 
-            Type RPType = acwindowgdAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonPaletteSet");
-            Type RSType = acwindowgdAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonServices");
+            Type RPType = acwindowsAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonPaletteSet");
+            Type RSType = acwindowsAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonServices");
 
             if (null == RPType || null == RSType)
                 return;
