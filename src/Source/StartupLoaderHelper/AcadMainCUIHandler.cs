@@ -377,11 +377,11 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
 
                 if (null != adwindowsAssembly && null != acwindowsAssembly)
                 {
-                    Type RCatType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonControl");
+                    Type RControlType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonControl");
                     Type RItType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonItem");
                     Type RCBType = acwindowsAssembly.GetType("Autodesk.AutoCAD.Ribbon.RibbonCommandButton");
                     Type RTTType = adwindowsAssembly.GetType("Autodesk.Windows.RibbonToolTipBase");
-                    if (null != RCatType)
+                    if (null != RControlType)
                     {
                         if (ribbonControl == null)
                             return;
@@ -392,7 +392,7 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
                             object[] RibbonParam = new object[2];
                             RibbonParam[0] = rd.sRibbonButtonID;
                             RibbonParam[1] = false;
-                            object myRButton = RCatType.InvokeMember("FindItem", BindingFlags.InvokeMethod, null, ribbonControl, RibbonParam);
+                            object myRButton = RControlType.InvokeMember("FindItem", BindingFlags.InvokeMethod, null, ribbonControl, RibbonParam);
                             if (null != myRButton)
                             {
                                 if (myRButton.GetType().IsSubclassOf(RCBType) || myRButton.GetType() == RCBType)
@@ -435,7 +435,7 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
                                         }
                                     }
                                     //Update change
-                                    RCatType.InvokeMember("UpdateLayout", BindingFlags.InvokeMethod, null, ribbonControl, null);
+                                    RControlType.InvokeMember("UpdateLayout", BindingFlags.InvokeMethod, null, ribbonControl, null);
 
                                     //Change bitmap
                                     bool bBitmapChanged = false;
