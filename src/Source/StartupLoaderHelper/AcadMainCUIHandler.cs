@@ -635,16 +635,16 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
                     return;
 
 
-                bool b = false;
+                bool bFound = false;
                 int index = 0;
 
                 //Find the RibbonPanels
-                object ppPanel = RTabType.InvokeMember("Panels", BindingFlags.GetProperty, null, sender, null);
-                if (null == ppPanel)
+                object panels = RTabType.InvokeMember("Panels", BindingFlags.GetProperty, null, sender, null);
+                if (null == panels)
                     return;
 
                 //use foreach here for the Ienumerator doesn't offer [] accessor
-                foreach (object p in ((IEnumerable)ppPanel))
+                foreach (object p in ((IEnumerable)panels))
                 {
                     object source = RPanelType.InvokeMember("Source", BindingFlags.GetProperty, null, p, null);
                     if (null != source)
@@ -652,18 +652,18 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
                         object sourceId = RPanelSourceType.InvokeMember("Id", BindingFlags.GetProperty, null, source, null);
                         if (strIdToRemove.Equals(sourceId))
                         {
-                            b = true;
+                            bFound = true;
                             break;
                         }
                     }
                     index++;
                 }
-                if (b)
+                if (bFound)
                 {
                     object[] ps = { index };
 
                     //FOUND and remove it
-                    RPanelCollectionType.InvokeMember("RemoveAt", BindingFlags.InvokeMethod, null, ppPanel, ps);
+                    RPanelCollectionType.InvokeMember("RemoveAt", BindingFlags.InvokeMethod, null, panels, ps);
                 }
 
 
