@@ -16,13 +16,13 @@ namespace Autodesk.AdvanceSteel.StartupLoaderHelper
         {
             get
             {
-                string File = Path.Combine(Path.GetFullPath(
+                string folder = Path.Combine(Path.GetFullPath(
                     Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)), "Autodesk\\Advance");
-                if (!Directory.Exists(File))
+                if (!Directory.Exists(folder))
                 {
-                    Directory.CreateDirectory(File);
+                    Directory.CreateDirectory(folder);
                 }
-                return Path.Combine(File, "steelmenubackup.bk");
+                return Path.Combine(folder, "steelmenubackup.bk");
             }
         }
     }
